@@ -458,7 +458,7 @@ namespace FileSureCommon
             {
                 // Workstation credentials are reloaded on every call, so configuration changes
                 // take effect at the next poll. A decryption failure ends the check with
-                // AuthenticationInvalid.
+                // WorkstationCreditialsError.
                 m_authority = FileSureConfiguration.GetEncryptedStringValue("WorkstationDomain", "");
                 m_userName = FileSureConfiguration.GetEncryptedStringValue("WorkstationUserName", "");
                 m_password = FileSureConfiguration.GetEncryptedStringValue("WorkstationPassword", "");
@@ -467,7 +467,7 @@ namespace FileSureCommon
             {
                 RALRAREXLog.Error(e);
                 m_deploymentLog.Add("Encrypted credentials are invalid.  This shouldn't happen.");
-                return (int)EndpointDeployEnum.AuthenticationInvalid;
+                return (int)EndpointDeployEnum.WorkstationCreditialsError;
             }
             m_deploymentLog.Add("Credentials are encrypted correctly.");
             

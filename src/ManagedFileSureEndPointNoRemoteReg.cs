@@ -110,7 +110,7 @@ namespace FileSureCommon
         /// absent beside the service, 1 means present. Any value other than 2 counts as a server
         /// installation. An exception gives false and leaves the value uncached.
         /// </summary>
-        public virtual bool IsServerInstallation()
+        public override bool IsServerInstallation()
         {
             using (TracerX.Logger.CallEnder ce = Utility.RALRAREXLog.Log.InfoCall())
             {
@@ -145,7 +145,7 @@ namespace FileSureCommon
         /// makes at most one start attempt per instance and still returns false. iErrorCode is set
         /// to RemoteWMIStartFailed when the start throws or was already tried.
         /// </summary>
-        protected virtual bool StartRemoteServices(ref int iErrorCode)
+        protected override bool StartRemoteServices(ref int iErrorCode)
         {
             using (TracerX.Logger.CallEnder ce = Utility.RALRAREXLog.Log.InfoCall())
             {
@@ -255,7 +255,7 @@ namespace FileSureCommon
         /// not joined, so this returns before the stop completes. Stop errors reach only the log
         /// and m_ErrorDetails.
         /// </summary>
-        public virtual void StopRemoteServices()
+        public override void StopRemoteServices()
         {
             using (TracerX.Logger.CallEnder ce = RALRAREXLog.Log.InfoCall())
             {

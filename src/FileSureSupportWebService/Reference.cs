@@ -17,6 +17,21 @@ namespace FileSureCommon.FileSureSupportWebService {
     /// <remarks/>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1099.0")]
     public delegate void GetCloudConfigurationCompletedEventHandler(object sender, GetCloudConfigurationCompletedEventArgs e);
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1099.0")]
+    public partial class HelloWorldCompletedEventArgs : System.EventArgs {
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1099.0")]
+    public partial class SubmitFileSureEventCompletedEventArgs : System.EventArgs {
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1099.0")]
+    public partial class GetCloudConfigurationCompletedEventArgs : System.EventArgs {
+    }
 }
 
 #pragma warning restore 1591
