@@ -158,9 +158,13 @@ namespace FileSureCommon
             string batch = RunMsiexec("/x");
 
             m_deployStatus = DeployStatusEnum.RemovingFiles;
-            if (!string.IsNullOrEmpty(installationPath) && Directory.Exists(MakePathRemote(installationPath)))
+            if (!string.IsNullOrEmpty(installationPath))
             {
-                Directory.Delete(MakePathRemote(installationPath), true);
+                string remoteFolder = MakePathRemote(installationPath);
+                if (Directory.Exists(remoteFolder))
+                {
+                    Directory.Delete(remoteFolder, true);
+                }
             }
 
             m_deployStatus = DeployStatusEnum.CleaningUp;
