@@ -31,8 +31,8 @@ namespace FileSureCommon
 
         /// <summary>
         /// Returns the binary path of the first service whose Name matches, with double quotes
-        /// removed, or null when no service matches. A failed connect is logged and recorded in
-        /// m_ErrorDetails.
+        /// removed, or null when no service matches. A failed connect is logged, recorded in
+        /// m_ErrorDetails and also gives null.
         /// </summary>
         public string GetPathOfService(string serviceName)
         {
@@ -62,7 +62,7 @@ namespace FileSureCommon
                     m_ErrorDetails = String.Format("{0}.\n({1})", exc.Message, exc.InnerException.Message);
                 }
                 RALRAREXLog.Log.Error(exc);
-                scope = null;
+                return null;
             }
 
             // Backslash and single quote are escaped because the name sits inside a quoted WQL
@@ -70,15 +70,17 @@ namespace FileSureCommon
             // becomes an empty string.
             string safeServiceName = (serviceName ?? "").Replace("\\", "\\\\").Replace("'", "\\'");
             ObjectQuery wmiQuery = new ObjectQuery(String.Format("SELECT * FROM Win32_Service WHERE Name = '{0}'", safeServiceName));
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, wmiQuery);
-            ManagementObjectCollection queryServices = searcher.Get();
-            foreach (ManagementObject service in queryServices)
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, wmiQuery))
+            using (ManagementObjectCollection queryServices = searcher.Get())
             {
-                String path = service.GetPropertyValue("PathName").ToString();
-                // PathName is quoted when it contains spaces, e.g. "C:\Program Files\X\svc.exe"
-                // becomes C:\Program Files\X\svc.exe, so Path.GetDirectoryName can take it.
-                path = path.Replace("\"", "");
-                return path;
+                foreach (ManagementObject service in queryServices)
+                {
+                    String path = service.GetPropertyValue("PathName").ToString();
+                    // PathName is quoted when it contains spaces, e.g. "C:\Program Files\X\svc.exe"
+                    // becomes C:\Program Files\X\svc.exe, so Path.GetDirectoryName can take it.
+                    path = path.Replace("\"", "");
+                    return path;
+                }
             }
             return null;
         }

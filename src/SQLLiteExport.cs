@@ -62,7 +62,7 @@ namespace FileSureCommon
     {
         /// <summary>
         /// Writes a header of column names, then one line per row, and reads dr to the end. A value
-        /// containing a comma or newline is wrapped in double quotes.
+        /// containing a comma or newline is wrapped in double quotes, with its own quotes doubled.
         /// </summary>
         public static void ExportToCSV(SQLiteDataReader dr, string location)
         {
@@ -90,7 +90,7 @@ namespace FileSureCommon
                             string val = dr[field].ToString();
                             if (val.Contains('\n') | val.Contains(','))
                             {
-                                file.Write("\"" + val + "\"");
+                                file.Write("\"" + val.Replace("\"", "\"\"") + "\"");
                             }
                             else
                             {
@@ -154,18 +154,26 @@ namespace FileSureCommon
             OleDbConnection conn = new OleDbConnection(connStr);
             conn.Open();
 
-            string tempCSV = Path.GetTempFileName();
-            ExportToCSV(dr, tempCSV);
+            // The Jet text driver reads only text extensions such as .csv, not .tmp.
+            string tempCSV = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".csv");
+            try
+            {
+                ExportToCSV(dr, tempCSV);
 
-            string dirName = Path.GetDirectoryName(tempCSV);
-            string fileName = Path.GetFileName(tempCSV);
-            string dbQuery = "SELECT * INTO [UFATData] FROM [Text;DATABASE=" + dirName + ";HDR=Yes].[" + fileName + "]";
-            OleDbCommand cmdImport = new OleDbCommand(dbQuery, conn);
-            cmdImport.ExecuteNonQuery();
-
-            conn.Close();
-            // The temp CSV is handed to DeleteWhenPossible only after the connection is closed.
-            DeleteWhenPossible.AddFile(tempCSV);
+                string dirName = Path.GetDirectoryName(tempCSV);
+                string fileName = Path.GetFileName(tempCSV);
+                string dbQuery = "SELECT * INTO [UFATData] FROM [Text;DATABASE=" + dirName + ";HDR=Yes].[" + fileName + "]";
+                using (OleDbCommand cmdImport = new OleDbCommand(dbQuery, conn))
+                {
+                    cmdImport.ExecuteNonQuery();
+                }
+            }
+            finally
+            {
+                conn.Close();
+                // The temp CSV is handed to DeleteWhenPossible only after the connection is closed.
+                DeleteWhenPossible.AddFile(tempCSV);
+            }
         }
 
         /// <summary>

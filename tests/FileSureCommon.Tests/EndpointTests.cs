@@ -66,6 +66,11 @@ namespace FileSureCommon.Tests
             {
                 Assert.Equal("Machine is ping-able.", endPoint.GetDeployStatus()[2]);
             }
+            else
+            {
+                // A failed WMI connect gives no service path, not this machine's.
+                Assert.Null(((ManagedFileSureEndPointNoRemoteReg)endPoint).GetPathOfService("SOXAUDIT"));
+            }
         }
 
         class PolledEndPoint : ManagedFileSureEndPoint
