@@ -11,8 +11,8 @@ namespace FileSureCommon
 {
     /// <summary>
     /// Builds the data-theft finding tables inside an existing SQLite audit database that holds an
-    /// AuditRecords table. The insert commands are created on first use and then reused, so one
-    /// instance is meant to serve one connection.
+    /// AuditRecords table. The insert commands are created on first use, reused for the rest of the
+    /// run and disposed at its end, so one instance is meant to serve one run.
     /// </summary>
     public class DataTheftTable
     {
@@ -37,18 +37,20 @@ namespace FileSureCommon
 
         #region Database stuff
         /// <summary>
-        /// Errors are logged and an empty list is returned, so callers cannot tell a failed query
-        /// from one with no matches.
+        /// Errors are logged and thrown on, so a failed query is not taken for one with no
+        /// matches.
         /// </summary>
         private List<DataRow> GetResults(SQLiteConnection conn, string sql, params SQLiteParameter[] parameters)
         {
             try
             {
-                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
-                cmd.Parameters.AddRange(parameters);
-                SQLiteDataAdapter dataAdapter = new SQLiteDataAdapter(cmd);
                 DataSet ds = new DataSet();
-                dataAdapter.Fill(ds);
+                using (SQLiteCommand cmd = new SQLiteCommand(sql, conn))
+                using (SQLiteDataAdapter dataAdapter = new SQLiteDataAdapter(cmd))
+                {
+                    cmd.Parameters.AddRange(parameters);
+                    dataAdapter.Fill(ds);
+                }
 
                 List<DataRow> results = new List<DataRow>();
                 foreach (DataRow dr in ds.Tables[0].Rows)
@@ -61,8 +63,8 @@ namespace FileSureCommon
             catch (Exception e)
             {
                 BSSLog.Error(e);
+                throw;
             }
-            return new List<DataRow>();
         }
 
         /// <summary>
@@ -73,10 +75,12 @@ namespace FileSureCommon
         {
             try
             {
-                SQLiteCommand cmd = conn.CreateCommand();
-                cmd.CommandText = sql;
-                cmd.Parameters.AddRange(parameters);
-                return cmd.ExecuteScalar();
+                using (SQLiteCommand cmd = conn.CreateCommand())
+                {
+                    cmd.CommandText = sql;
+                    cmd.Parameters.AddRange(parameters);
+                    return cmd.ExecuteScalar();
+                }
             }
             catch (Exception e)
             {
@@ -319,11 +323,12 @@ namespace FileSureCommon
         {
             using (  BSSLog.Log.InfoCall() )
             {
+                SQLiteConnection conn = null;
                 try
                 {
                     // Every query and insert in this run goes through this one connection. The
                     // prepared insert commands stay bound to it.
-                    SQLiteConnection conn = new SQLiteConnection("Data source=" + m_db3File);
+                    conn = new SQLiteConnection("Data source=" + m_db3File);
                     conn.Open();
 
                     string sql = "";
@@ -449,13 +454,33 @@ namespace FileSureCommon
                         }
                     }
 
-                    conn.Close();
                     return true;
                 }
                 catch (Exception e)
                 {
                     BSSLog.Error(e);
                     return false;
+                }
+                finally
+                {
+                    // The prepared inserts hold the file open until they are disposed, even once
+                    // the connection is closed.
+                    if (m_zipInsert != null)
+                    {
+                        m_zipInsert.Dispose();
+                    }
+                    if (m_zipPossibleTheftInsert != null)
+                    {
+                        m_zipPossibleTheftInsert.Dispose();
+                    }
+                    if (m_nonDefaultAppAccessInsert != null)
+                    {
+                        m_nonDefaultAppAccessInsert.Dispose();
+                    }
+                    if (conn != null)
+                    {
+                        conn.Close();
+                    }
                 }
             }
         }

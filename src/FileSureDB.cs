@@ -213,7 +213,16 @@ namespace FileSureCommon
                 catch (Exception x)
                 {
                     BSSLog.Error(x);
+                    conn.Close();
                     return dset;
+                }
+                finally
+                {
+                    if (dr != null)
+                    {
+                        dr.Close();
+                    }
+                    cmd.Dispose();
                 }
 
                 // Loop through all the tables and add them to the dataset
@@ -224,8 +233,10 @@ namespace FileSureCommon
                     string selectStr = "Select * from \"" + tbl.Replace("\"", "\"\"") + "\"";
                     try
                     {
-                        SQLiteDataAdapter da = new SQLiteDataAdapter(selectStr, conn);
-                        da.Fill(dset, tbl);
+                        using (SQLiteDataAdapter da = new SQLiteDataAdapter(selectStr, conn))
+                        {
+                            da.Fill(dset, tbl);
+                        }
                     }
                     catch (Exception x)
                     {

@@ -60,10 +60,10 @@ namespace FileSureCommon
         protected bool m_bRemoteWMIStarted;
 
         /// <summary>
-        /// Human-readable trace of the last OkToDeploy run. It is cleared at the start of each run
-        /// and returned as is by GetDeployStatus.
+        /// Human-readable trace of the last OkToDeploy run. It is cleared at the start of each run,
+        /// and GetDeployStatus returns a copy taken under its lock.
         /// </summary>
-        protected List<string> m_deploymentLog;
+        protected SynchronizedCollection<string> m_deploymentLog;
 
         public ManagedFileSureEndPoint(string machineName)
             : base(machineName)
@@ -88,7 +88,7 @@ namespace FileSureCommon
                 m_versionNo = "";
                 m_bRemoteRegistryStarted = false;
                 m_bRemoteWMIStarted = false;
-                m_deploymentLog = new List<string>();
+                m_deploymentLog = new SynchronizedCollection<string>();
             }
         }
 
@@ -119,19 +119,19 @@ namespace FileSureCommon
                 {
                     if (m_installationType == -1)
                     {
-                        RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, m_machineName);
-                        string productKey = GetRemoteProductKeyPath();
-                        // CreateSubKey opens the key, or creates it if it is absent, so a machine
-                        // with no product key still gets a key and falls back to the default
-                        // below.
-                        RegistryKey wsSoxKey = rk.CreateSubKey(productKey);
-
-                        // The value name is spelled the same way here and in SetupRegistry.
-                        // Renaming it in one place only breaks the server/workstation test.
-                        m_installationType = (int)wsSoxKey.GetValue("InstatllationType", 1);
-
-                        wsSoxKey.Close();
-                        rk.Close();
+                        using (RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, m_machineName))
+                        {
+                            string productKey = GetRemoteProductKeyPath();
+                            // CreateSubKey opens the key, or creates it if it is absent, so a
+                            // machine with no product key still gets a key and falls back to the
+                            // default below.
+                            using (RegistryKey wsSoxKey = rk.CreateSubKey(productKey))
+                            {
+                                // The value name is spelled the same way here and in SetupRegistry.
+                                // Renaming it in one place only breaks the server/workstation test.
+                                m_installationType = (int)wsSoxKey.GetValue("InstatllationType", 1);
+                            }
+                        }
                     }
                     RALRAREXLog.Log.Info("Leaving IsServerInstallation");
                     // Only after a successful read is the cached value reused. Later changes on
@@ -416,11 +416,16 @@ namespace FileSureCommon
                 try
                 {
                     ManagementScope theScope = new ManagementScope(@"\\" + m_machineName + @"\root\cimv2");
-                    ManagementObjectSearcher mosSearchObject = new ManagementObjectSearcher(theScope, query);
-                    ManagementObjectCollection moCollection = mosSearchObject.Get();
-                    foreach (ManagementObject mo in moCollection)
+                    using (ManagementObjectSearcher mosSearchObject = new ManagementObjectSearcher(theScope, query))
+                    using (ManagementObjectCollection moCollection = mosSearchObject.Get())
                     {
-                        results.Add(mo["HotFixID"].ToString());
+                        foreach (ManagementObject mo in moCollection)
+                        {
+                            using (mo)
+                            {
+                                results.Add(mo["HotFixID"].ToString());
+                            }
+                        }
                     }
                 }
                 catch (Exception e)
@@ -677,12 +682,15 @@ namespace FileSureCommon
         }
 
         /// <summary>
-        /// Returns the live list, not a copy. A running OkToDeploy may clear or extend it while the
-        /// caller reads it.
+        /// Returns a copy, so a running OkToDeploy that clears or extends the log does not disturb
+        /// the caller.
         /// </summary>
         public virtual List<string> GetDeployStatus()
         {
-            return m_deploymentLog;
+            lock (m_deploymentLog.SyncRoot)
+            {
+                return new List<string>(m_deploymentLog);
+            }
         }
 
         /// <summary>
@@ -708,25 +716,24 @@ namespace FileSureCommon
         protected override string GetInstallationPath()
         {
             RALRAREXLog.Log.Info("GetInstallationPath");
-            RegistryKey Key = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, m_machineName);
-            string productKey = GetRemoteProductKeyPath();
-
-            RegistryKey wsSoxKey = Key.CreateSubKey(productKey);
-
-            if (wsSoxKey != null)
+            using (RegistryKey Key = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, m_machineName))
             {
+                string productKey = GetRemoteProductKeyPath();
 
-                string result = (string)wsSoxKey.GetValue("RootPath","");
-                if (result != null && result.Trim().Length != 0)
+                using (RegistryKey wsSoxKey = Key.CreateSubKey(productKey))
                 {
-                    Key.Close();
-                    wsSoxKey.Close();
-                    RALRAREXLog.Log.Info("Leaving GetInstallationPath with " + result);
-                    return result;
+                    if (wsSoxKey != null)
+                    {
+
+                        string result = (string)wsSoxKey.GetValue("RootPath","");
+                        if (result != null && result.Trim().Length != 0)
+                        {
+                            RALRAREXLog.Log.Info("Leaving GetInstallationPath with " + result);
+                            return result;
+                        }
+                    }
                 }
             }
-            Key.Close();
-            wsSoxKey.Close();
             RALRAREXLog.Log.Info("Leaving GetInstallationPath with empty string");
             return "";
         }
@@ -758,16 +765,18 @@ namespace FileSureCommon
         {
             using (RALRAREXLog.Log.InfoCall())
             {
+                RegistryKey Key = null;
+                RegistryKey wsSoxKey = null;
+                RegistryKey localKey = null;
                 try
                 {
                     // open key for specified machine
-                    RegistryKey Key = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, m_machineName);
-                    RegistryKey wsSoxKey = null;
+                    Key = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, m_machineName);
                     string productKey = GetRemoteProductKeyPath();
                     wsSoxKey = Key.CreateSubKey(productKey);
 
                     //get local key
-                    RegistryKey localKey = Registry.LocalMachine.OpenSubKey(FileSureConfiguration.ProductKeyName());
+                    localKey = Registry.LocalMachine.OpenSubKey(FileSureConfiguration.ProductKeyName());
                     string _path = (string)localKey.GetValue("LogFolder");
 
                     string machineName = System.Environment.MachineName;
@@ -825,6 +834,12 @@ namespace FileSureCommon
                     }
                     errorStr = e.Message;
                     RALRAREXLog.Log.Error(e);
+                    if (localKey != null)
+                        localKey.Close();
+                    if (wsSoxKey != null)
+                        wsSoxKey.Close();
+                    if (Key != null)
+                        Key.Close();
                     RALRAREXLog.Log.Info("Leaving SetupRegistry with error");
                     return false;
                 }
