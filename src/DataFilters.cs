@@ -458,7 +458,7 @@ namespace FileSureCommon
             {
                 // An empty result makes WhereClauseHelper skip opens, even when m_bShowOpens is
                 // set.
-                return string.Format( "" );
+                return "";
             }
 
             //
