@@ -363,7 +363,7 @@ namespace FileSureCommon
                             string zipFileName = dr["filename"] as string;
                             // For a rename the archive is the rename target, not the file that was
                             // renamed.
-                            if (Convert.ToInt16(dr["majorfunction"]) == 6)
+                            if (Convert.ToInt16(dr["majorfunction"]) == (int)LogDisplay.OP_IRPS.IRP_MJ_SET_INFORMATION)
                             {
                                 zipFileName = dr["renameto"] as string;
                             }
