@@ -37,7 +37,7 @@ namespace FileSureCommon
         /// </summary>
         public DataRow GetRow(int iRow)
         {
-            Object o = new Object();
+            Object o;
             if ( ! m_cache.TryGetValue(iRow, out o))
             {
                 DataSet dset = new DataSet();
