@@ -607,7 +607,7 @@ namespace FileSureCommon
                 {
                     // MakePathRemote turns the target's local RootPath into a path this machine
                     // can open, and the DLL's presence is taken as proof of an installed agent.
-                    string path = @System.IO.Path.Combine(MakePathRemote(rootPath), "FileSureCommon.dll");
+                    string path = Path.Combine(MakePathRemote(rootPath), "FileSureCommon.dll");
                     if (File.Exists(path))
                     {
                         m_deploymentLog.Add("Found DLL used for versioning.");
@@ -633,8 +633,7 @@ namespace FileSureCommon
                         catch (Exception e)
                         {
                             if (e.InnerException == null ||
-                               string
-                               .IsNullOrEmpty(e.InnerException.Message))
+                               string.IsNullOrEmpty(e.InnerException.Message))
                                 m_ErrorDetails = e.Message;
                             else
                                 m_ErrorDetails = string.Format("{0}.\n({1})", e.Message, e.InnerException.Message);
