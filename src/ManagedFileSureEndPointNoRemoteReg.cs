@@ -375,9 +375,9 @@ namespace FileSureCommon
                     // ProductBuildPart is read as a day count from this base date: 0 gives the
                     // base date itself, and 31 gives the first of February that year.
                     DateTime baseDate = new DateTime(2000, 1, 1);
-                    int nPatch = vi.ProductBuildPart;
-                    DateTime dtModified = baseDate.AddDays(nPatch);
-                    string buildDate = dtModified.ToShortDateString();
+                    int iBuildDate = vi.ProductBuildPart;
+                    DateTime dateBuilt = baseDate.AddDays(iBuildDate);
+                    string buildDate = dateBuilt.ToShortDateString();
                     m_versionNo = String.Format("v.{0}  Build date: {1}", vi.FileVersion, buildDate);
 
                 }
